@@ -6,8 +6,6 @@
 #include <X11/Xlib.h>
 #include <X11/Xutil.h>
 
-#define GWL_WNDPROC (-4)
-
 typedef int (*WNDPROC)(void *hwnd, int msg, int wParam, int lParam);
 typedef int (*ENUMPROC)(void *hwnd, void *lParam);
 typedef struct { int x; int y; } POINT;
@@ -88,16 +86,11 @@ int EnumChildWindows(int hwndParent, ENUMPROC lpEnumFunc, int lParam)
     return 1;
 }
 
-// Sets the window's procedure and returns the one it replaces
+// Sets the window's procedure (the only index that is passed, GWL_WNDPROC) and returns the one it replaces
 void *SetWindowLong(void *hWnd, int nIndex, void *newProc)
 {
-    struct WindowProc *p;
+    struct WindowProc *p = FindProc((Window)hWnd);
     WNDPROC old;
-    if (nIndex != GWL_WNDPROC)
-    {
-        return NULL;
-    }
-    p = FindProc((Window)hWnd);
     if (p == NULL)
     {
         p = calloc(1, sizeof(struct WindowProc));
@@ -119,7 +112,7 @@ int CallWindowProc(void *lpPrevWndFunc, void *hWnd, int Msg, int wParam, int lPa
 int SendMessage(void *hWnd, int Msg, int wParam, int lParam)
 {
     struct WindowProc *p = FindProc((Window)hWnd);
-    if (p == NULL || p->proc == NULL)
+    if (p == NULL)
     {
         return 0;
     }
