@@ -17,7 +17,7 @@ namespace WebBrowserSubClassing
         MenuItem menuItem1;
         private System.ComponentModel.Container components = null;
         // Create instance of the IEHwd object
-        private IEHwd o = new IEHwd();
+        private IEHwd ieHwd = new IEHwd();
 
         public frmWebBrowser()
         {
@@ -132,7 +132,7 @@ namespace WebBrowserSubClassing
         // When the form closes the hWnd gets unsubclassed
         private void frmWebBrowser_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            o.StopSubclass(o.IEFromhWnd(wbBrowser.Handle));
+            ieHwd.StopSubclass(ieHwd.IEFromhWnd(wbBrowser.Handle));
         }
 
         // Navigatecomplete is a safe place to get the hWnd of the 
@@ -140,15 +140,15 @@ namespace WebBrowserSubClassing
         private void wbBrowser_NavigateComplete2(object sender, AxSHDocVw.DWebBrowserEvents2_NavigateComplete2Event e)
         {
             // Ensure the server is not already subclassed
-            if(o.oldWndProc.ToInt32() == 0)
+            if(ieHwd.oldWndProc.ToInt32() == 0)
             {
                 IntPtr localhWnd = IntPtr.Zero;
                 // Get the hWnd of the server
-                localhWnd = o.IEFromhWnd(wbBrowser.Handle);
-                o.IEContextMenu = IECustomContext;
-                o.CurrForm = this;
+                localhWnd = ieHwd.IEFromhWnd(wbBrowser.Handle);
+                ieHwd.IEContextMenu = IECustomContext;
+                ieHwd.CurrForm = this;
                 // Start the subclassing routine
-                o.StartSubclass(localhWnd);
+                ieHwd.StartSubclass(localhWnd);
             } 
 
         }
